@@ -148,6 +148,7 @@ public class CalendarManager : MonoBehaviour
         VerticalLayoutGroup verticalLayout = Instantiate(verticalLayoutGroup, scrollRect.transform);
         scrollRect.content = verticalLayout.GetComponent<RectTransform>();
         HorizontalLayoutGroup horLay = Instantiate(horizontalLayout, verticalLayout.transform);
+        counter = 0;
 
         foreach (var ev in GetEvents().Items)
         {

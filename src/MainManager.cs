@@ -101,8 +101,8 @@ public class MainManager : MonoBehaviour
             File.Delete(filePathNewTxt);
 
 
-            if(File.Exists(string.Format("{0}\\{1}.lnk", Environment.SpecialFolder.Startup, Application.productName)))
-                    File.Delete(string.Format("{0}\\{1}.lnk", Environment.SpecialFolder.Startup, Application.productName));
+            if(File.Exists(string.Format("{0}\\{1}.lnk", Environment.GetFolderPath(Environment.SpecialFolder.Startup), Application.productName)))
+                    File.Delete(string.Format("{0}\\{1}.lnk", Environment.GetFolderPath(Environment.SpecialFolder.Startup), Application.productName));
 
             autoUpdateScreen.SetActive(false);
         }
@@ -197,7 +197,7 @@ public class MainManager : MonoBehaviour
             {
                 using (WebClient client = new WebClient())
                 {
-                    string latestVersionString = (await client.DownloadStringTaskAsync("https://downloads.example/SchoolApp/Data/version.txt")).Trim();
+                    string latestVersionString = (await client.DownloadStringTaskAsync((Environment.GetEnvironmentVariable("SCHOOLAPP_UPDATE_URL") ?? "https://downloads.example/SchoolApp") + "/Data/version.txt")).Trim();
                     if (!IsVersionString(latestVersionString))
                     {
                         autoUpdateScreen.SetActive(false);
@@ -213,7 +213,7 @@ public class MainManager : MonoBehaviour
                             string sourcePath = Environment.GetFolderPath(Environment.SpecialFolder.Desktop) + "\\SchoolAppBuild-" + latestVersionString + "-zip.zip";
                             string destinationPath = Application.dataPath.Remove(Application.dataPath.LastIndexOf("/")).Remove(Application.dataPath.Remove(Application.dataPath.LastIndexOf("/")).LastIndexOf("/")) + "\\SchoolApp-" + latestVersionString;
                             string copyPath = Environment.GetFolderPath(Environment.SpecialFolder.Desktop) + "\\SchoolAppBuild-" + latestVersionString + "-folder";
-                            await client.DownloadFileTaskAsync("https://downloads.example/SchoolApp/archive/refs/heads/Data.zip", sourcePath);
+                            await client.DownloadFileTaskAsync((Environment.GetEnvironmentVariable("SCHOOLAPP_UPDATE_URL") ?? "https://downloads.example/SchoolApp") + "/archive/refs/heads/Data.zip", sourcePath);
                             System.IO.Compression.ZipFile.ExtractToDirectory(sourcePath, copyPath);
                             File.Delete(sourcePath);
                             Directory.Move(copyPath + "\\SchoolApp-Data", destinationPath);
@@ -228,6 +228,8 @@ public class MainManager : MonoBehaviour
                             Application.Quit();
                             break;
                         }
+                        else if (Int32.Parse(currentVersion[i]) > Int32.Parse(latestVersion[i]))
+                            break;
                     }
                 }
             }
