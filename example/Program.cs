@@ -143,8 +143,9 @@ public static class Program
 
         void Show()
         {
-            if (Player.Render() != shown)
-                Console.Write(shown = Player.Render());
+            string screens = Player.Render();
+            if (screens != shown)
+                Console.Write(shown = screens);
         }
     }
 }
