@@ -58,7 +58,6 @@ public static class Program
         Add<VerticalLayoutGroup>("Content", calendar.scrollRect.gameObject);
         calendar.image_Loading = Child("image_Loading", calendarScreen);
         calendar.ConnectionErrorScreen = Child("ConnectionErrorScreen", calendarScreen);
-        Label(calendar.ConnectionErrorScreen, "Keine Verbindung zum Kalender", "No connection to the calendar");
         NewButton("bt_refresh", calendarScreen, "Aktualisieren", "Refresh", () => calendar.OpenCalendar(true));
         NewButton("bt_openInWeb", calendarScreen, "Im Browser öffnen", "Open in browser", calendar.OpenInWeb);
         NewButton("bt_deleteCalendarData", calendarScreen, "Anmeldung löschen", "Forget sign-in", calendar.DeleteCalendarData);

@@ -132,7 +132,7 @@ public class CalendarManager : MonoBehaviour
         image_Loading.SetActive(true);
         ConnectionErrorScreen.SetActive(false);
         await Task.Delay(1);
-        Destroy(scrollRect.GetComponentInChildren<VerticalLayoutGroup>().gameObject);
+        Destroy(scrollRect.GetComponentInChildren<VerticalLayoutGroup>()?.gameObject);
         if (!NetworkInterface.GetIsNetworkAvailable())
         {
             ConnectionErrorScreen.SetActive(true);
@@ -149,8 +149,11 @@ public class CalendarManager : MonoBehaviour
         scrollRect.content = verticalLayout.GetComponent<RectTransform>();
         HorizontalLayoutGroup horLay = Instantiate(horizontalLayout, verticalLayout.transform);
         counter = 0;
+        Events events = GetEvents();
+        if (events == null)
+            return;
 
-        foreach (var ev in GetEvents().Items)
+        foreach (var ev in events.Items)
         {
             //Datum
             if (counter == 0)

@@ -26,7 +26,7 @@ public class Object
         return (T)copy.components[original.gameObject.components.IndexOf(original)];
     }
 
-    public static void Destroy(Object obj) => ((GameObject)obj).transform.SetParent(null);
+    public static void Destroy(Object obj) => ((GameObject)obj)?.transform.SetParent(null);
 }
 
 public class GameObject : Object

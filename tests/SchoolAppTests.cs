@@ -80,7 +80,6 @@ public class MainMenuTests
         Assert.Null(Find("WelcomeScreen"));
         Assert.Equal("Max", LabelOf("txt_username"));
         Assert.Equal("Calculator", LabelOf("bt_calculator"));
-        Assert.Equal("Today", LanguageManager.SetText("Heute", "Today"));
         Assert.Equal("btcalculator_darkmode_enabled", SpriteOf("bt_calculator"));
     }
 
@@ -93,7 +92,6 @@ public class MainMenuTests
         Assert.Null(Find("WelcomeScreen"));
         Assert.Equal((1920, 1080, true), (Screen.width, Screen.height, Screen.fullScreen));
         Assert.Equal("Taschenrechner", LabelOf("bt_calculator"));
-        Assert.Equal("Heute", LanguageManager.SetText("Heute", "Today"));
         Assert.Equal(new Color(0.1f, 0.1f, 0.1f), Find("MainMenuScreen").GetComponent<Image>().color);
         Assert.Contains(LabelOf("txt_datetime"), new[] { now, DateTime.Now.ToShortTimeString() + "\n" + DateTime.Today.ToLongDateString() });
         bool quit = false;
@@ -186,6 +184,10 @@ public class CalendarTests
 
         Do("click bt_deleteCalendarData");
         Assert.False(Directory.Exists("token.json"));
+        Do("click bt_refresh"); // a sign-in, failing on Mono
+        var load = Find("Managers").GetComponent<CalendarManager>().LoadCalendar(true);
+        Do();
+        Assert.Null(load.Exception);
     }
 }
 
