@@ -15,6 +15,11 @@ public class MainManager : MonoBehaviour
         return Application.dataPath + "/Datenbank.accdb";
     }
 
+    static string updateUrl()
+    {
+        return Environment.GetEnvironmentVariable("SCHOOLAPP_UPDATE_URL") ?? "https://downloads.example/SchoolApp";
+    }
+
     public GameObject mainMenuScreen;
     public GameObject SchoolcalendarScreen;
     public GameObject vertretungsplanScreen;
@@ -197,7 +202,7 @@ public class MainManager : MonoBehaviour
             {
                 using (WebClient client = new WebClient())
                 {
-                    string latestVersionString = (await client.DownloadStringTaskAsync((Environment.GetEnvironmentVariable("SCHOOLAPP_UPDATE_URL") ?? "https://downloads.example/SchoolApp") + "/Data/version.txt")).Trim();
+                    string latestVersionString = (await client.DownloadStringTaskAsync(updateUrl() + "/Data/version.txt")).Trim();
                     if (!IsVersionString(latestVersionString))
                     {
                         autoUpdateScreen.SetActive(false);
@@ -213,7 +218,7 @@ public class MainManager : MonoBehaviour
                             string sourcePath = Environment.GetFolderPath(Environment.SpecialFolder.Desktop) + "\\SchoolAppBuild-" + latestVersionString + "-zip.zip";
                             string destinationPath = Application.dataPath.Remove(Application.dataPath.LastIndexOf("/")).Remove(Application.dataPath.Remove(Application.dataPath.LastIndexOf("/")).LastIndexOf("/")) + "\\SchoolApp-" + latestVersionString;
                             string copyPath = Environment.GetFolderPath(Environment.SpecialFolder.Desktop) + "\\SchoolAppBuild-" + latestVersionString + "-folder";
-                            await client.DownloadFileTaskAsync((Environment.GetEnvironmentVariable("SCHOOLAPP_UPDATE_URL") ?? "https://downloads.example/SchoolApp") + "/archive/refs/heads/Data.zip", sourcePath);
+                            await client.DownloadFileTaskAsync(updateUrl() + "/archive/refs/heads/Data.zip", sourcePath);
                             System.IO.Compression.ZipFile.ExtractToDirectory(sourcePath, copyPath);
                             File.Delete(sourcePath);
                             Directory.Move(copyPath + "\\SchoolApp-Data", destinationPath);
