@@ -216,7 +216,7 @@ public class CalendarManager : MonoBehaviour
 
     private DateTime ConvertToDateTime(string date)
     {
-        string[] datesplit = date.Split(Convert.ToChar("-"));
+        string[] datesplit = date.Split('-');
         return new DateTime(Int32.Parse(datesplit[0]), Int32.Parse(datesplit[1]), Int32.Parse(datesplit[2]));
     }
 

@@ -208,8 +208,8 @@ public class MainManager : MonoBehaviour
                         autoUpdateScreen.SetActive(false);
                         return;
                     }
-                    string[] currentVersion = Application.version.Split(Convert.ToChar("."));
-                    string[] latestVersion = latestVersionString.Split(Convert.ToChar("."));
+                    string[] currentVersion = Application.version.Split('.');
+                    string[] latestVersion = latestVersionString.Split('.');
                     for (int i = 0; i < currentVersion.Length; i++)
                     {
                         if (Int32.Parse(currentVersion[i]) < Int32.Parse(latestVersion[i]))
